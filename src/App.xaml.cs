@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using HandyControl.Controls;
 using Microsoft.Win32;
 using RMLauncher.Controller;
 using RMLauncher.Langs;

@@ -1,5 +1,3 @@
-using HandyControl.Controls;
-using HandyControl.Properties.Langs;
 using Newtonsoft.Json;
 using RMLauncher.ViewModel;
 using System;

@@ -1,4 +1,3 @@
-using HandyControl.Tools.Extension;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using RMLauncher.Dialog;
@@ -13,7 +12,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using static RMLauncher.Tools.ApiHelper;
-using HandyControl.Controls;
 
 namespace RMLauncher.Pages.Home
 {

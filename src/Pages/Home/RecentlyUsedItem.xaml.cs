@@ -1,9 +1,6 @@
-using HandyControl.Controls;
-using HandyControl.Tools;
 using HandyControl.Tools.Extension;
 using Microsoft.Win32;
 using Newtonsoft.Json;
-using RMLauncher.Core;
 using RMLauncher.Dialog;
 using RMLauncher.Langs;
 using RMLauncher.ViewModel;

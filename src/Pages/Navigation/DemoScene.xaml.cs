@@ -1,5 +1,3 @@
-using HandyControl.Controls;
-using HandyControl.Data;
 using Newtonsoft.Json.Linq;
 using RMLauncher.Pages.Navigation;
 using System;

@@ -1,4 +1,3 @@
-using HandyControl.Controls;
 using HandyControl.Tools.Extension;
 using RMLauncher.Dialog;
 using RMLauncher.Langs;

@@ -1,4 +1,3 @@
-using HandyControl.Controls;
 using RMLauncher.Langs;
 using RMLauncher.Pages.Load;
 using System;

@@ -1,4 +1,3 @@
-using HandyControl.Tools;
 using Microsoft.Win32;
 using RMLauncher.Tools;
 using System;

@@ -1,0 +1,8 @@
+namespace RMLauncher.Langs
+{
+    public enum Languages
+    {
+        Chinese = 0,
+        English = 1
+    }
+}
