@@ -127,7 +127,7 @@ namespace RMLauncher.Pages.Login
 
                 if (oldResponse.code != 0)
                 {
-                    ReOpenWXLogin(oldResponse.msg);
+                    ReOpenWXLogin(Lang.Text(oldResponse.msg));
                     return;
                 }
 
