@@ -34,16 +34,7 @@ namespace RMLauncher.Pages.Login
         {
             Type = type;
             PanelPhoneLogin.Visibility = Type == LoginType.Phone ? Visibility.Visible : Visibility.Collapsed;
-            if (Type == LoginType.Phone)
-            {
-                HandyControl.Controls.TitleElement.SetTitle(TextBoxAccount, Lang.Text("Lang.PhoneNumber"));
-                HandyControl.Controls.InfoElement.SetPlaceholder(TextBoxAccount, Lang.Text("Lang.EnterPhoneNumber"));
-            }
-            else
-            {
-                HandyControl.Controls.TitleElement.SetTitle(TextBoxAccount, Lang.Text("Lang.Email"));
-                HandyControl.Controls.InfoElement.SetPlaceholder(TextBoxAccount, Lang.Text("Lang.EnterEmailAddress"));
-            }
+            Type.SetAccountHints(TextBoxAccount);
         }
 
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)

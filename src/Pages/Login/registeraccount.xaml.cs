@@ -33,16 +33,7 @@ namespace RMLauncher.Pages.Login
         {
             Type = type;
             CaptchaControl.SetCaptchaType(Type);
-            if (Type == LoginType.Phone)
-            {
-                HandyControl.Controls.TitleElement.SetTitle(TextBoxAccount, Lang.Text("Lang.PhoneNumber"));
-                HandyControl.Controls.InfoElement.SetPlaceholder(TextBoxAccount, Lang.Text("Lang.EnterPhoneNumber"));
-            }
-            else
-            {
-                HandyControl.Controls.TitleElement.SetTitle(TextBoxAccount, Lang.Text("Lang.Email"));
-                HandyControl.Controls.InfoElement.SetPlaceholder(TextBoxAccount, Lang.Text("Lang.EnterEmailAddress"));
-            }
+            Type.SetAccountHints(TextBoxAccount);
         }
 
         private void Hyperlink_RequestNavigate(object sender, System.Windows.Navigation.RequestNavigateEventArgs e)
@@ -60,21 +51,11 @@ namespace RMLauncher.Pages.Login
         {
             TextError.Text = "";
 
-            if (Type == LoginType.Phone)
+            var accountError = Type.CheckAccount(TextBoxAccount.Text);
+            if (accountError != null)
             {
-                if (TextBoxAccount.Text.Length != 11 || !TextBoxAccount.Text.All(char.IsDigit))
-                {
-                    TextError.Text = Lang.Text("Lang.PleaseEnterValidPhoneNumber");
-                    return;
-                }
-            }
-            else if (Type == LoginType.Email)
-            {
-                if (TextBoxAccount.Text.Length == 0 || !TextBoxAccount.Text.Contains("@"))
-                {
-                    TextError.Text = Lang.Text("Lang.PleaseEnterValidEmail");
-                    return;
-                }
+                TextError.Text = Lang.Text(accountError);
+                return;
             }
 
             if (TextBoxPassword.Password.Length < 6)
