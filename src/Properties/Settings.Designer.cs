@@ -45,4 +45,49 @@ internal sealed partial class Settings : global::System.Configuration.Applicatio
             this["ServerUrl"] = value;
         }
     }
+
+    [global::System.Configuration.UserScopedSettingAttribute()]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("https://payment.vendor.example/")]
+    public string PaymentUrl
+    {
+        get
+        {
+            return ((string)(this["PaymentUrl"]));
+        }
+        set
+        {
+            this["PaymentUrl"] = value;
+        }
+    }
+
+    [global::System.Configuration.UserScopedSettingAttribute()]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("https://open.weixin.qq.com/")]
+    public string WXOpenUrl
+    {
+        get
+        {
+            return ((string)(this["WXOpenUrl"]));
+        }
+        set
+        {
+            this["WXOpenUrl"] = value;
+        }
+    }
+
+    [global::System.Configuration.UserScopedSettingAttribute()]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("https://api.weixin.qq.com/")]
+    public string WXApiUrl
+    {
+        get
+        {
+            return ((string)(this["WXApiUrl"]));
+        }
+        set
+        {
+            this["WXApiUrl"] = value;
+        }
+    }
 }

@@ -3,6 +3,7 @@
 // package and the launcher's setup), which can't be had. The console stands for the SMS and e-mail
 // gateway: a verification code is "delivered" by writing it to the console (and kept in Captchas).
 // Accounts and tokens live in memory; everything else comes from the data folder next to the program.
+// Payment.cs and WeChat.cs stand in for the payment server and WeChat sign-in on the same server.
 using System.Collections.Concurrent;
 using System.IO.Compression;
 using System.Security.Cryptography;
@@ -44,8 +45,6 @@ public static class StandIn
             ZipFile.CreateFromDirectory(dir, Path.Combine(packages, Path.GetFileName(dir) + ".zip"));
 
         var accounts = new ConcurrentDictionary<string, Account>();
-
-        static string Base(HttpRequest req) => $"{req.Scheme}://{req.Host}/";
 
         // --- Start-up data ---------------------------------------------------------------------
 
@@ -169,6 +168,9 @@ public static class StandIn
         app.MapGet("files/{name}", (string name) => Serve(Path.Combine(data, "files"), name));
         app.MapGet("packages/{name}", (string name) => Serve(packages, name));
 
+        Payment.Map(app);
+        WeChat.Map(app);
+
         return app;
 
         IResult SignIn(string phone, Account account)
@@ -177,6 +179,13 @@ public static class StandIn
             return Answer(phone, account);
         }
     }
+
+    /// <summary>This server's address, for links in its answers.</summary>
+    internal static string Base(HttpRequest req) => $"{req.Scheme}://{req.Host}/";
+
+    /// <summary>A plain HTML page of the stand-ins.</summary>
+    internal static IResult Page(string body) =>
+        Results.Content("<!DOCTYPE html><html><body>" + body + "</body></html>", "text/html; charset=utf-8");
 
     // A LoginResponse.
     private static IResult Answer(string phone, Account a) => Results.Json(new

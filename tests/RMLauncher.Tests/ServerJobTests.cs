@@ -24,7 +24,7 @@ public sealed class ServerFixture : IAsyncLifetime
     {
         app = StandIn.Build(new[] { "--urls", "http://127.0.0.1:0" });
         await app.StartAsync();
-        Settings.Default.ServerUrl = app.Urls.First() + "/";
+        Settings.Default.ServerUrl = Settings.Default.WXApiUrl = app.Urls.First() + "/";
     }
 
     public async Task DisposeAsync() => await app.DisposeAsync();
@@ -129,16 +129,28 @@ public class ServerJobTests : IClassFixture<ServerFixture>
     [Fact]
     public async Task WeChat_signs_in_once_bound_to_a_phone_and_Google_signs_in_by_email()
     {
+        // The code that the QR page's button hands to wx.html, which passes it to the host object.
+        using var page = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false });
+        var redirect = await page.GetAsync(Settings.Default.ServerUrl + "connect/confirm?state=s&name=Road&redirect_uri=" + Settings.Default.ServerUrl + "wx.html");
+        var code = System.Web.HttpUtility.ParseQueryString(redirect.Headers.Location!.Query)["code"];
+
+        var helper = new ScriptingHelper();
+        WXResultUserInfo? user = null;
+        helper.WXSuccessful += (sender, _) => user = sender as WXResultUserInfo;
+        await helper.SetCodeAndState(code!, "s");
+        Assert.Equal("Road", user!.nickname);
+
+        // As JSHelper_WXSuccessful builds it.
         Task<LoginResponse> WXLogin() => ApiHelper.PostAsync<WXLoginRequest, LoginResponse>("api/dt_editor/login_wx/", new WXLoginRequest
         {
-            wxId = "wx-union-1", nickname = "Road", headUrl = "",
-            encryption = ApiHelper.APIEncrypt("wx-union-1", "Road", "", "YOUR_WX_LOGIN_SALT")
+            wxId = user.unionid, nickname = user.nickname, headUrl = user.headimgurl,
+            encryption = ApiHelper.APIEncrypt(user.unionid, user.nickname, user.headimgurl, "YOUR_WX_LOGIN_SALT")
         });
 
         var unbound = await WXLogin();
         Assert.Equal(0, unbound.code);
         Assert.Empty(unbound.phone);
-        Assert.Equal(0, (await SmsLogin("13800000003", await SendCaptcha("13800000003"), "wx-union-1")).code);
+        Assert.Equal(0, (await SmsLogin("13800000003", await SendCaptcha("13800000003"), user.unionid)).code);
         Assert.Equal("13800000003", (await WXLogin()).phone);
 
         var google = await ApiHelper.PostAsync<GoogleLoginRequest, LoginResponse>("api/dt_editor/login_google/", new GoogleLoginRequest

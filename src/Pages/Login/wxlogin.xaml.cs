@@ -66,8 +66,8 @@ namespace RMLauncher.Pages.Login
 
         public async Task SetCodeAndState(string code, string state)
         {
-            var wxResultToken = await ApiHelper.GetAsync<WXResultToken>("https://api.weixin.qq.com/sns/oauth2/access_token?appid=YOUR_WECHAT_APP_ID&secret=YOUR_WECHAT_APP_SECRET&code=" + code + "&grant_type=authorization_code");
-            var wxResultUserInfo = await ApiHelper.GetAsync<WXResultUserInfo>("https://api.weixin.qq.com/sns/userinfo?access_token=" + wxResultToken.access_token + "&openid=" + wxResultToken.openid);
+            var wxResultToken = await ApiHelper.GetAsync<WXResultToken>(Properties.Settings.Default.WXApiUrl + "sns/oauth2/access_token?appid=YOUR_WECHAT_APP_ID&secret=YOUR_WECHAT_APP_SECRET&code=" + code + "&grant_type=authorization_code");
+            var wxResultUserInfo = await ApiHelper.GetAsync<WXResultUserInfo>(Properties.Settings.Default.WXApiUrl + "sns/userinfo?access_token=" + wxResultToken.access_token + "&openid=" + wxResultToken.openid);
 
             WXSuccessful?.Invoke(wxResultUserInfo, EventArgs.Empty);
         }
@@ -103,7 +103,7 @@ namespace RMLauncher.Pages.Login
         private void OpenWXLogin()
         {
             var state = Guid.NewGuid().ToString("N");
-            WXWeb.Source = new Uri("https://open.weixin.qq.com/connect/qrconnect?appid=YOUR_WECHAT_APP_ID&redirect_uri=" + HttpUtility.UrlEncode("https://www.launcher-site.example/wx.html") + "&response_type=code&scope=snsapi_login&state=" + state + "#wechat_redirect");
+            WXWeb.Source = new Uri(Properties.Settings.Default.WXOpenUrl + "connect/qrconnect?appid=YOUR_WECHAT_APP_ID&redirect_uri=" + HttpUtility.UrlEncode(Properties.Settings.Default.ServerUrl + "wx.html") + "&response_type=code&scope=snsapi_login&state=" + state + "#wechat_redirect");
         }
 
         private void ReOpenWXLogin(string message)

@@ -44,7 +44,7 @@ public partial class PaymentEnglish : Page
         {
             Loading.Show(LoadingFrame, Lang.Text("Lang.CreateOrder"));
 
-            string? baseUrl = "https://payment.vendor.example/";
+            string? baseUrl = Properties.Settings.Default.PaymentUrl;
             // Year gives PayPal/OrderAnnualPlan/ and Month gives PayPal/OrderMonthlyPlan/.
             string url = baseUrl + $"PayPal/{(Time == PlanEventArgs.PlanTime.Year?"OrderAnnualPlan/" : Time == PlanEventArgs.PlanTime.Month?"OrderMonthlyPlan/" : "")}";
             // The phone is URL-encoded because it is a query value. The Ticks value makes each
