@@ -201,6 +201,7 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
                 {
                     DtGlobal.Instance.UpdateUserLogin(loginResponse);
                     Window_UserLoginSuccessful(this, EventArgs.Empty);
+                    keyLogin.Close();
                     return true;
                 }
             }
@@ -257,6 +258,7 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
                 }
 
                 SetupUpdateProgress.Value = 0;
+                await Task.Delay(1000);
             }
         }
 
@@ -308,7 +310,9 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
         var NeedUpdate = await Download.IsNeedUpdateData();
         if (NeedUpdate.error)
         {
-            ButtonOpenNew.Content = Lang.Text("Lang.NetworkAnomaly");
+            // The check is over, so Repair and later checks may run; the binding stays for them.
+            CanOpenExe = true;
+            ButtonOpenNew.SetCurrentValue(ContentProperty, Lang.Text("Lang.NetworkAnomaly"));
             return;
         }
 

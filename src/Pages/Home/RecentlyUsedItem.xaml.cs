@@ -251,9 +251,8 @@ namespace RMLauncher.Pages.Home
 
         private void RemoveFromRecent_Click(object sender, RoutedEventArgs e)
         {
-            // DeleteSubKey throws if the key is already gone. The files on disk are left
-            // untouched.
-            Registry.CurrentUser.DeleteSubKey(@"SOFTWARE\UE\RoadMateEditor\RMLauncher\" + RoadMateKey);
+            // A key that is already gone is no error. The files on disk are left untouched.
+            Registry.CurrentUser.DeleteSubKey(@"SOFTWARE\UE\RoadMateEditor\RMLauncher\" + RoadMateKey, false);
             WrapPanel p = GetParent<WrapPanel>(this);
             if (p != null)
             {
@@ -272,7 +271,7 @@ namespace RMLauncher.Pages.Home
                 return;
             }
 
-            if (e.ClickCount == 2)
+            if (e.ClickCount == 2 && !string.IsNullOrEmpty(RoadMateFile))
             {
                 StartRoadMate(RoadMateFile);
             }
