@@ -125,7 +125,7 @@ namespace RMLauncher.Pages.Login
             }
             catch (Exception)
             {
-                TextError.Text = Lang.Text("Lang.AuthenticationFailed") ?? "";
+                TextError.Text = Lang.Text("Lang.AuthenticationFailed");
             }
 
             // The loading overlay is closed on every path that gets past the reachability check.

@@ -15,9 +15,9 @@ namespace RMLauncher.Pages.Login
         public string version { get; set; } = DtGlobal.Instance.Version;
 
         public string? email { get; set; }
-        public string ?googleId { get; set; }
-        public string?nickname { get; set; }
-        public string ?headUrl { get; set; }
+        public string? googleId { get; set; }
+        public string? nickname { get; set; }
+        public string? headUrl { get; set; }
         public string? encryption { get; set; }
     }
 }

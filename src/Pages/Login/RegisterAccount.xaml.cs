@@ -84,24 +84,22 @@ namespace RMLauncher.Pages.Login
             var machineId = ComputerInfo.GetMachineId();
             var captcha = CaptchaControl.Captcha;
 
-            var oldResponse = await ApiHelper.PostAsync<RegisterAccountRequest, LoginResponse>("api/dt_editor/register/", new RegisterAccountRequest()
+            var response = await ApiHelper.PostAsync<RegisterAccountRequest, LoginResponse>("api/dt_editor/register/", new RegisterAccountRequest()
             {
                 phone = phone,
                 password = password,
                 machineId = machineId,
                 captcha = captcha,
-                encryption = ApiHelper.APIEncrypt(new string[] { phone, password, "YOUR_REGISTER_SALT" })
+                encryption = ApiHelper.APIEncrypt(phone, password, "YOUR_REGISTER_SALT")
             });
 
             Loading.Close(LoadingFrame);
 
-            if (oldResponse.code != 0)
+            if (response.code != 0)
             {
-                TextError.Text = Lang.Text(oldResponse.msg);
+                TextError.Text = Lang.Text(response.msg);
                 return;
             }
-
-            var response = oldResponse;
 
             DtGlobal.Instance.UpdateUserLogin(response);
             LoginSuccessful?.Invoke(this, EventArgs.Empty);

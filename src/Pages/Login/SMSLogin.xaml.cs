@@ -96,24 +96,22 @@ namespace RMLauncher.Pages.Login
             var machineId = ComputerInfo.GetMachineId();
             var captcha = CaptchaControl.Captcha;
 
-            var oldResponse = await ApiHelper.PostAsync<SMSLoginRequest, LoginResponse>("api/dt_editor/login_sms/", new SMSLoginRequest()
+            var response = await ApiHelper.PostAsync<SMSLoginRequest, LoginResponse>("api/dt_editor/login_sms/", new SMSLoginRequest()
             {
                 phone = phone,
                 machineId = machineId,
                 captcha = captcha,
-                encryption = ApiHelper.APIEncrypt(new string[] { phone, machineId, captcha, "YOUR_SMS_LOGIN_SALT" })
+                encryption = ApiHelper.APIEncrypt(phone, machineId, captcha, "YOUR_SMS_LOGIN_SALT")
             });
 
             Loading.Close(LoadingFrame);
 
-            if (oldResponse.code != 0)
+            if (response.code != 0)
             {
-                TextError.Text = Lang.Text(oldResponse.msg);
+                TextError.Text = Lang.Text(response.msg);
 
                 return;
             }
-
-            var response = oldResponse;
 
             DtGlobal.Instance.UpdateUserLogin(response);
             LoginSuccessful?.Invoke(this, EventArgs.Empty);

@@ -114,28 +114,26 @@ namespace RMLauncher.Pages.Login
 
         private async void JSHelper_WXSuccessful(object sender, EventArgs e)
         {
-            var oldWx = sender as WXResultUserInfo;
-            if (oldWx != null && !string.IsNullOrEmpty(oldWx.unionid))
+            var userInfo = sender as WXResultUserInfo;
+            if (userInfo != null && !string.IsNullOrEmpty(userInfo.unionid))
             {
-                var oldResponse = await ApiHelper.PostAsync<WXLoginRequest, LoginResponse>("api/dt_editor/login_wx/", new WXLoginRequest()
+                var response = await ApiHelper.PostAsync<WXLoginRequest, LoginResponse>("api/dt_editor/login_wx/", new WXLoginRequest()
                 {
-                    wxId = oldWx.unionid,
-                    nickname = oldWx.nickname,
-                    headUrl = oldWx.headimgurl,
-                    encryption = ApiHelper.APIEncrypt(new string[] { oldWx.unionid, oldWx.nickname, oldWx.headimgurl, "YOUR_WX_LOGIN_SALT" })
+                    wxId = userInfo.unionid,
+                    nickname = userInfo.nickname,
+                    headUrl = userInfo.headimgurl,
+                    encryption = ApiHelper.APIEncrypt(userInfo.unionid, userInfo.nickname, userInfo.headimgurl, "YOUR_WX_LOGIN_SALT")
                 });
 
-                if (oldResponse.code != 0)
+                if (response.code != 0)
                 {
-                    ReOpenWXLogin(Lang.Text(oldResponse.msg));
+                    ReOpenWXLogin(Lang.Text(response.msg));
                     return;
                 }
 
-                var response = oldResponse;
-
                 if (String.IsNullOrEmpty(response.phone))
                 {
-                    WXUserInfo = oldWx;
+                    WXUserInfo = userInfo;
 
                     GridWxWeb.Visibility = Visibility.Collapsed;
                     GridBind.Visibility = Visibility.Visible;
@@ -187,7 +185,7 @@ namespace RMLauncher.Pages.Login
             var machineId = ComputerInfo.GetMachineId();
             var captcha = CaptchaControl.Captcha;
 
-            var oldResponse = await ApiHelper.PostAsync<SMSLoginRequest, LoginResponse>("api/dt_editor/login_sms/", new SMSLoginRequest()
+            var response = await ApiHelper.PostAsync<SMSLoginRequest, LoginResponse>("api/dt_editor/login_sms/", new SMSLoginRequest()
             {
                 phone = phone,
                 machineId = machineId,
@@ -195,19 +193,17 @@ namespace RMLauncher.Pages.Login
                 wxId = WXUserInfo.unionid,
                 nickname = WXUserInfo.nickname,
                 headUrl = WXUserInfo.headimgurl,
-                encryption = ApiHelper.APIEncrypt(new string[] { phone, machineId, captcha, "YOUR_SMS_LOGIN_SALT" })
+                encryption = ApiHelper.APIEncrypt(phone, machineId, captcha, "YOUR_SMS_LOGIN_SALT")
             });
 
             Loading.Close(LoadingFrame);
 
-            if (oldResponse.code != 0)
+            if (response.code != 0)
             {
-                TextError.Text = Lang.Text(oldResponse.msg);
+                TextError.Text = Lang.Text(response.msg);
 
                 return;
             }
-
-            var response = oldResponse;
 
             DtGlobal.Instance.UpdateUserLogin(response);
             LoginSuccessful?.Invoke(this, EventArgs.Empty);
