@@ -153,7 +153,7 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
         loginWindow.UserLoginSuccessful += Window_UserLoginSuccessful;
         loginWindow.Owner               =  Application.Current.MainWindow;
         loginWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-        if (Settings.Default.Language == 1)
+        if (Settings.Default.Language == (int)Languages.English)
             loginWindow.ShowEnglishLogin();
         else
             loginWindow.ShowAccountLogin();
@@ -292,12 +292,12 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
         CanOpenExe = false;
 
         //检查是否需要下载或更新文件
-        var Download = new Download();
+        var download = new Download();
 
         //更新日志
         if (bShowLog)
         {
-            var result = await Download.IsNeedShowChangelog();
+            var result = await download.IsNeedShowChangelog();
             if (result.isNeedShow)
             {
                 //base64 解码
@@ -307,8 +307,8 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
         }
 
 
-        var NeedUpdate = await Download.IsNeedUpdateData();
-        if (NeedUpdate.error)
+        var needUpdate = await download.IsNeedUpdateData();
+        if (needUpdate.error)
         {
             // The check is over, so Repair and later checks may run; the binding stays for them.
             CanOpenExe = true;
@@ -316,13 +316,13 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
             return;
         }
 
-        if (NeedUpdate.need)
+        if (needUpdate.need)
         {
             ButtonOpenNew.Visibility       = Visibility.Hidden;
             ButtonDownload.Visibility      = Visibility.Visible;
             ButtonDownload.IsChecked       = true;
             ButtonDownload.Progress        = 0; //process确保是百分几的数字
-            Download.DownloadFile((downloadedSize, needDownloadSize, downloadSpeed) =>
+            download.DownloadFile((downloadedSize, needDownloadSize, downloadSpeed) =>
                                   {
                                       if (downloadedSize <= needDownloadSize)
                                       {
@@ -361,10 +361,10 @@ public partial class MainWindow : HandyControl.Controls.Window, INotifyPropertyC
                        {
                            Application.Current.Dispatcher.Invoke(() =>
                                                                  {
-                                                                     var editor = new ChangelogDialog(html);
-                                                                     editor.Owner                   = Application.Current.MainWindow;
-                                                                     editor.WindowStartupLocation = WindowStartupLocation.CenterOwner;
-                                                                     editor.ShowDialog();
+                                                                     var changelogDialog = new ChangelogDialog(html);
+                                                                     changelogDialog.Owner                   = Application.Current.MainWindow;
+                                                                     changelogDialog.WindowStartupLocation = WindowStartupLocation.CenterOwner;
+                                                                     changelogDialog.ShowDialog();
                                                                  });
                        });
     }

@@ -34,7 +34,7 @@ namespace RMLauncher.Dialog
 
             // Restyles the page's scrollbars and list text with fixed colours, since the HTML
             // itself carries no such styling.
-            var add = @"
+            var css = @"
                                 /* 滑动条背景颜色 */
                                 ::-webkit-scrollbar {
                                     width: 8px;
@@ -74,7 +74,7 @@ namespace RMLauncher.Dialog
             var script = $@"
                             var style = document.createElement('style');
                             style.type = 'text/css';
-                            style.innerHTML = `{add}`;
+                            style.innerHTML = `{css}`;
                             document.head.appendChild(style);";
 
             // The style is injected after every completed navigation, because a new document drops

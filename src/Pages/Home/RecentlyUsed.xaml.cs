@@ -47,12 +47,12 @@ namespace RMLauncher.Pages.Home
                         {
                             if (subKey != null)
                             {
-                                object v1 = subKey.GetValue("Save");
-                                object v2 = subKey.GetValue("Time");
+                                object saveValue = subKey.GetValue("Save");
+                                object timeValue = subKey.GetValue("Time");
 
-                                if (v1 != null && v2 != null)
+                                if (saveValue != null && timeValue != null)
                                 {
-                                    string save = v1.ToString();
+                                    string save = saveValue.ToString();
 
                                     // An entry is listed only while both the save file and its
                                     // data folder exist; stale keys stay in the registry but are
@@ -61,7 +61,7 @@ namespace RMLauncher.Pages.Home
                                     {
                                         // A Time value not in the expected format makes ParseExact
                                         // throw here, and nothing in this method catches it.
-                                        list.Add(new RecentlyUsedItemInfo { Key = keyName, Save = save, Time = ToDateTime(v2.ToString()) });
+                                        list.Add(new RecentlyUsedItemInfo { Key = keyName, Save = save, Time = ToDateTime(timeValue.ToString()) });
                                     }
                                 }
                             }
@@ -86,9 +86,9 @@ namespace RMLauncher.Pages.Home
                         if (f.Content is RecentlyUsedItem p)
                         {
                             string save = item.Save;
-                            string path = Path.GetFileNameWithoutExtension(save);
+                            string name = Path.GetFileNameWithoutExtension(save);
                             string image = Path.Combine(GetRMDataPath(save), "preview_.png");
-                            p.SetRecentlyUsedItemInfo(item.Key, save, path, item.Time, image);
+                            p.SetRecentlyUsedItemInfo(item.Key, save, name, item.Time, image);
                         }
                     }
                 };

@@ -240,9 +240,9 @@ namespace RMLauncher.Pages.Home
                         if (f.Content is RecentlyUsedItem p)
                         {
                             string save = copyFilePath;
-                            string path = Path.GetFileNameWithoutExtension(save);
+                            string name = Path.GetFileNameWithoutExtension(save);
                             string image = Path.Combine(GetRMDataPath(save), "preview_.png");
-                            p.SetRecentlyUsedItemInfo(newKey, save, path, RoadMateTime, image);
+                            p.SetRecentlyUsedItemInfo(newKey, save, name, RoadMateTime, image);
                         }
                     }
                 };

@@ -14,8 +14,8 @@ public partial class SubscriptionPlan : Page
 
     private void ButtonRecharge_Click(object sender, RoutedEventArgs e)
     {
-        // Language 0 opens a group link instead of the in-app payment flow.
-        if (Properties.Settings.Default.Language == 0)
+        // Chinese opens a group link instead of the in-app payment flow.
+        if (Properties.Settings.Default.Language == (int)Langs.Languages.Chinese)
         {
             System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("https://qm.qq.com/cgi-bin/qm/qr?k=EXAMPLE_KEY&jump_from=webapi&authKey=EXAMPLE_AUTH_KEY") { UseShellExecute = true });
             return;

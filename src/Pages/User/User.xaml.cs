@@ -138,8 +138,8 @@ public partial class User : Page
         {
             try
             {
-                var httpBuys = await httpClient.GetByteArrayAsync(url);
-                using (MemoryStream memoryStream = new MemoryStream(httpBuys))
+                var bytes = await httpClient.GetByteArrayAsync(url);
+                using (MemoryStream memoryStream = new MemoryStream(bytes))
                 {
                     BitmapImage bitmapImage = new BitmapImage();
                     bitmapImage.BeginInit();
