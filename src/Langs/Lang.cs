@@ -20,8 +20,7 @@ namespace RMLauncher.Langs
                 || Settings.Default.Language == (int)Languages.English
                 )
             {
-                Languages lang = GetLanguage();
-                SetLanguage(lang);
+                SetLanguage(GetLanguage());
                 return;
             }
 

@@ -89,7 +89,7 @@ namespace RMLauncher.Pages.Home
             {
                 // The path is quoted so explorer reads a path containing spaces as one argument to
                 // /select.
-                Process.Start("explorer.exe", $"/select,{"\"" + RoadMateFile + "\""}");
+                Process.Start("explorer.exe", $"/select,\"{RoadMateFile}\"");
             }
             catch (Exception ex)
             {

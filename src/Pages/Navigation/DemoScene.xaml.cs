@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using RMLauncher.Pages.Navigation;
 using System;
 using System.Collections.Generic;
 using System.Net.Http;

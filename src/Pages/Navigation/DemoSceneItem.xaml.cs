@@ -43,7 +43,7 @@ namespace RMLauncher.Pages.Navigation
                 || string.IsNullOrEmpty(info.UniqueName))
                 return null;
 
-            string dir = GetSavePath(info.UniqueName ?? "");
+            string dir = GetSavePath(info.UniqueName);
             if (!Directory.Exists(dir))
                 return null;
 
@@ -106,7 +106,7 @@ namespace RMLauncher.Pages.Navigation
                     // Percent of bytes received, for example 512 of 2048 gives 25. The
                     // multiplication happens before the integer division so the value is not
                     // truncated to zero.
-                    ProgressCloudDownload.Value = (double)(totalReadBytes * 100 / totalByte);
+                    ProgressCloudDownload.Value = totalReadBytes * 100 / totalByte;
                 });
             // Extraction runs off the UI thread so a large archive does not freeze the window.
             await Task.Run(() =>

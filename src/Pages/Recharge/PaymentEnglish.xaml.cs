@@ -32,7 +32,7 @@ public partial class PaymentEnglish : Page
                                                                   ? "Lang.AnnualPlan"
                                                                   : "Lang.MonthlyPlan");
 
-        TextPlanMoney.Text = string.Format("{0}", e.Price);
+        TextPlanMoney.Text = e.Price.ToString();
         Time = e.Time;
     }
 
