@@ -71,7 +71,7 @@ namespace RMLauncher.Pages.Login
         {
             TextError.Text = "";
 
-            if (TextBoxAccount.Text.Length != 11 || !TextBoxAccount.Text.All(char.IsDigit))
+            if (LoginType.Phone.CheckAccount(TextBoxAccount.Text) != null)
             {
                 TextError.Text = Lang.Text("Lang.PleaseEnterValidPhoneNumber");
                 return;
